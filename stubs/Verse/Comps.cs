@@ -1,0 +1,61 @@
+// Stand-in for the game's thing comps: a comp holds its properties and parent, and the power, fuel and switch comps hold their state.
+using System;
+using System.Collections.Generic;
+
+namespace Verse
+{
+    public class CompProperties
+    {
+        public Type compClass = typeof(ThingComp);
+    }
+
+    public class ThingComp
+    {
+        public ThingWithComps parent;
+        public CompProperties props;
+        public virtual void Initialize(CompProperties props) { this.props = props; }
+        public virtual IEnumerable<Gizmo> CompGetGizmosExtra() { yield break; }
+        public virtual void PostExposeData() { }
+        public virtual void CompTickRare() { }
+        public virtual void PostDraw() { }
+    }
+}
+
+namespace RimWorld
+{
+    using Verse;
+
+    public class CompProperties_Battery : CompProperties
+    {
+        public float storedEnergyMax = 1000f;
+        public CompProperties_Battery() { compClass = typeof(CompPowerBattery); }
+    }
+
+    public class CompPowerBattery : ThingComp
+    {
+        float stored;
+        public float StoredEnergy => stored;
+        public CompProperties_Battery Props => (CompProperties_Battery)props;
+        public void SetStoredEnergyPct(float pct) => stored = Props.storedEnergyMax * pct;
+    }
+
+    public class CompRefuelable : ThingComp
+    {
+        float fuel;
+        public float Fuel => fuel;
+        public void Refuel(float amount) => fuel += amount;
+    }
+
+    public class CompFlickable : ThingComp
+    {
+        bool on = true;
+        public bool SwitchIsOn => on;
+        public void DoFlick() => on = !on;
+    }
+
+    public class CompApparelReloadable : ThingComp
+    {
+        public int remainingCharges = 1;
+        public void UsedOnce() { if (remainingCharges > 0) remainingCharges--; }
+    }
+}

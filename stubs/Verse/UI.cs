@@ -1,0 +1,119 @@
+// Stand-in for the game's UI: windows on a stack, immediate-mode widgets, gizmos, float menu options and designators.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Verse
+{
+    public static class UI
+    {
+        public static int screenWidth = 1920, screenHeight = 1080;
+        public static IntVec3 mouseCell;
+        public static IntVec3 MouseCell() => mouseCell;
+    }
+
+    public static class GenUI
+    {
+        public static int CurrentAdjustmentMultiplier() => 1;
+    }
+
+    public enum GameFont { Tiny, Small, Medium }
+
+    public static class Text
+    {
+        public static GameFont Font { get; set; }
+    }
+
+    public static class Widgets
+    {
+        public static void Label(Rect rect, string label) { }
+        public static bool ButtonText(Rect rect, string label, bool drawBackground = true, bool doMouseoverSound = true, bool active = true, object anchor = null) => false;
+        public static string TextField(Rect rect, string text) => text;
+        public static void BeginScrollView(Rect outRect, ref Vector2 scrollPosition, Rect viewRect) { }
+        public static void EndScrollView() { }
+        public static void DrawAltRect(Rect rect) { }
+    }
+
+    public abstract class Window
+    {
+        public bool doCloseX, doCloseButton, absorbInputAroundWindow, closeOnAccept, closeOnClickedOutside;
+        public Rect windowRect;
+        public WindowStack stack;
+        public Window(object layer = null) { }
+        public virtual Vector2 InitialSize => new Vector2(500f, 500f);
+        public abstract void DoWindowContents(Rect inRect);
+        public virtual void OnAcceptKeyPressed() => Close();
+        public virtual void WindowOnGUI() => DoWindowContents(new Rect(0f, 0f, windowRect.width, windowRect.height));
+        public void Close(bool doCloseSound = true) => stack?.Windows.Remove(this);
+    }
+
+    public class WindowStack
+    {
+        public readonly List<Window> Windows = new List<Window>();
+        public void Add(Window w)
+        {
+            Vector2 size = w.InitialSize;
+            w.windowRect = new Rect((UI.screenWidth - size.x) / 2f, (UI.screenHeight - size.y) / 2f, size.x, size.y);
+            w.stack = this;
+            Windows.Add(w);
+        }
+    }
+
+    public class Gizmo { }
+
+    public class Command_Action : Gizmo
+    {
+        public string defaultLabel, defaultDesc;
+        public Texture2D icon;
+        public Action action;
+        public KeyBindingDef hotKey;
+        public int groupKey;
+    }
+
+    public class FloatMenuOption
+    {
+        public string Label;
+        public Action action;
+        public FloatMenuOption(string label, Action action) { Label = label; this.action = action; }
+        public bool Disabled => action == null;
+    }
+
+    public struct AcceptanceReport
+    {
+        public string Reason;
+        public bool Accepted { get; private set; }
+        public static AcceptanceReport WasAccepted => new AcceptanceReport { Accepted = true };
+        public static implicit operator AcceptanceReport(bool b) => new AcceptanceReport { Accepted = b };
+        public static implicit operator AcceptanceReport(string s) => new AcceptanceReport { Reason = s };
+    }
+
+    public abstract class Designator
+    {
+        public Texture2D icon;
+        public string defaultLabel, defaultDesc;
+        public virtual bool DragDrawMeasurements => false;
+        protected virtual DesignationDef Designation => null;
+        public virtual AcceptanceReport CanDesignateCell(IntVec3 c) => false;
+        public virtual void DesignateSingleCell(IntVec3 c) { }
+        public virtual void SelectedUpdate() { }
+    }
+
+    public class DesignatorManager
+    {
+        public Designator SelectedDesignator { get; private set; }
+        public void Select(Designator d) => SelectedDesignator = d;
+        public void Deselect() => SelectedDesignator = null;
+    }
+
+    public class GraphicData
+    {
+        public string texPath;
+        public Graphic Graphic { get; } = new Graphic();
+    }
+
+    public class Graphic
+    {
+        public Graphic GetColoredVersion(Shader shader, Color color, Color colorTwo) => this;
+        public void DrawFromDef(Vector3 loc, Rot4 rot, ThingDef thingDef, float extraRotation) { }
+    }
+}

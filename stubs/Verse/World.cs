@@ -1,0 +1,124 @@
+// Stand-in for the game's global helpers: making, spawning and placing things, logging, the current map and UI roots, textures and translation.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Verse
+{
+    public static class ThingMaker
+    {
+        public static Thing MakeThing(ThingDef def, ThingDef stuff = null)
+        {
+            var thing = (Thing)Activator.CreateInstance(def.thingClass);
+            thing.def = def;
+            thing.stuffInt = stuff;
+            if (thing is ThingWithComps twc)
+                foreach (CompProperties props in def.comps)
+                {
+                    var comp = (ThingComp)Activator.CreateInstance(props.compClass);
+                    comp.parent = twc;
+                    twc.comps.Add(comp);
+                    comp.Initialize(props);
+                }
+            thing.PostMake();
+            return thing;
+        }
+    }
+
+    public static class GenSpawn
+    {
+        public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, Rot4 rot = default)
+        {
+            if (newThing.Destroyed) newThing.destroyed = false;
+            newThing.Position = loc;
+            newThing.Rotation = rot;
+            newThing.SpawnSetup(map, false);
+            return newThing;
+        }
+    }
+
+    public static class GenPlace
+    {
+        // Direct puts the thing on the cell; Near takes the nearest in-bounds cell without a building, by rings.
+        public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
+        {
+            if (thing.Spawned) thing.DeSpawn();
+            if (mode == ThingPlaceMode.Direct)
+            {
+                if (!center.InBounds(map)) return false;
+                GenSpawn.Spawn(thing, center, map);
+                return true;
+            }
+            for (int r = 0; r < Math.Max(map.Size.x, map.Size.z); r++)
+                for (int dz = -r; dz <= r; dz++)
+                    for (int dx = -r; dx <= r; dx++)
+                    {
+                        if (Math.Max(Math.Abs(dx), Math.Abs(dz)) != r) continue;
+                        IntVec3 c = center + new IntVec3(dx, 0, dz);
+                        if (!c.InBounds(map) || map.thingGrid.ThingsListAt(c).Exists(t => t is Building)) continue;
+                        GenSpawn.Spawn(thing, c, map);
+                        return true;
+                    }
+            return false;
+        }
+    }
+
+    public static class GenConstruct
+    {
+        public static AcceptanceReport CanPlaceBlueprintAt(ThingDef def, IntVec3 center, Rot4 rot, Map map)
+        {
+            foreach (IntVec3 c in new CellRect(center.x, center.z, def.Size.x, def.Size.z).Cells)
+                if (!c.InBounds(map)) return "Out of bounds";
+            return AcceptanceReport.WasAccepted;
+        }
+    }
+
+    public static class FleckMaker
+    {
+        public static void Static(IntVec3 cell, Map map, FleckDef def, float scale) { }
+    }
+
+    public static class Log
+    {
+        public static readonly List<string> messages = new List<string>();
+        public static void Message(string text) => messages.Add(text);
+        public static void Warning(string text) => messages.Add("Warning: " + text);
+        public static void Error(string text) => messages.Add("Error: " + text);
+    }
+
+    public static class Find
+    {
+        public static Map CurrentMap { get; set; }
+        public static DesignatorManager DesignatorManager { get; set; } = new DesignatorManager();
+        public static WindowStack WindowStack { get; set; } = new WindowStack();
+    }
+
+    public static class TutorSystem
+    {
+        public static bool TutorialMode => false;
+    }
+
+    public static class ContentFinder<T> where T : class, new()
+    {
+        static readonly Dictionary<string, T> loaded = new Dictionary<string, T>();
+        public static T Get(string itemPath, bool reportFailure = true)
+        {
+            if (!loaded.TryGetValue(itemPath, out T item)) loaded[itemPath] = item = new T();
+            return item;
+        }
+    }
+
+    public static class GenText
+    {
+        public static string Translate(this string key, params object[] args)
+        {
+            string text = key;
+            for (int i = 0; i < args.Length; i++) text += (i == 0 ? ": " : ", ") + args[i];
+            return text;
+        }
+        public static bool NullOrEmpty(this string s) => string.IsNullOrEmpty(s);
+        public static string CapitalizeFirst(this string s) =>
+            string.IsNullOrEmpty(s) ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
+        public static bool Any<T>(this List<T> list, Predicate<T> predicate) => list.Exists(predicate);
+    }
+}
