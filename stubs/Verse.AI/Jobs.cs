@@ -70,7 +70,7 @@ namespace Verse.AI
             d.globalFailConditions.Add(() => d.job.GetTarget(ind).Thing == null || d.job.GetTarget(ind).Thing.Destroyed);
         public static Toil WithProgressBarToilDelay(this Toil t, TargetIndex ind, bool interpolateBetweenActorAndTarget = false) => t;
         public static bool CanReach(this Pawn p, JobTarget dest, PathEndMode peMode, Danger maxDanger) =>
-            p.Spawned && dest.Cell.InBounds(p.Map) && (dest.Thing == null || dest.Thing.Spawned || dest.Thing is Apparel { Wearer: not null });
+            p.Spawned && (dest.Thing == null || dest.Thing.Spawned) && dest.Cell.InBounds(p.Map);
         public static bool CanReserve(this Pawn p, JobTarget target, int maxPawns = 1, int stackCount = -1, object layer = null, bool ignoreOtherReservations = false) =>
             ignoreOtherReservations || p.Map.reservationManager.CanReserve(p, target);
         public static bool Reserve(this Pawn p, JobTarget target, Job job, int maxPawns = 1, int stackCount = -1, object layer = null, bool errorOnFailed = true, bool ignoreOtherReservations = false) =>

@@ -12,7 +12,6 @@ namespace Verse.AI
         IEnumerator<Toil> toils;
         Toil curToil;
         int toilTicks;
-        public JobCondition lastEnd;
         public JobTracker(Pawn pawn) { this.pawn = pawn; }
 
         public void StartJob(Job newJob, JobCondition lastJobEndCondition, object jobGiver = null, bool resumeCurJobAfterwards = false,
@@ -35,7 +34,6 @@ namespace Verse.AI
         {
             if (curJob == null) return;
             pawn.Map?.reservationManager.ReleaseAllBy(pawn);
-            lastEnd = condition;
             curJob = null; curDriver = null; toils = null; curToil = null;
         }
 
@@ -85,9 +83,7 @@ namespace Verse.AI
                 IntVec3 dest = p.jobs.curJob.GetTarget(ind).Cell, pos = p.Position;
                 int dx = Math.Sign(dest.x - pos.x), dz = Math.Sign(dest.z - pos.z);
                 if (Math.Abs(dest.x - pos.x) <= 1 && Math.Abs(dest.z - pos.z) <= 1) { p.jobs.curDriver.ReadyForNextToil = true; return; }
-                Map map = p.Map;
-                p.DeSpawn();
-                GenSpawn.Spawn(p, pos + new IntVec3(dx, 0, dz), map);
+                p.Position = pos + new IntVec3(dx, 0, dz);
             };
             return toil;
         }

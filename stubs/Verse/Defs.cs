@@ -23,7 +23,6 @@ namespace Verse
         public IntVec3 Size => size;
         public int stackLimit = 1;
         public int maxHitPoints = 100;
-        public bool MadeFromStuff;
         public List<CompProperties> comps = new List<CompProperties>();
         public string LabelAsStuff => label;
     }
@@ -41,7 +40,6 @@ namespace Verse
     public static class DefDatabase<T> where T : Def
     {
         static readonly Dictionary<string, T> defs = new Dictionary<string, T>();
-        public static IEnumerable<T> AllDefs => defs.Values;
         public static void Add(T def) => defs[def.defName] = def;
         public static T GetNamed(string defName, bool errorOnFail = true)
         {

@@ -30,8 +30,7 @@ namespace Verse
         {
             spawned.Add(t);
             listerThings.Add(t);
-            foreach (IntVec3 c in t.OccupiedRect().Cells)
-                if (c.InBounds(this)) thingGrid.ThingsListAt(c).Add(t);
+            thingGrid.Register(t);
             if (t is Pawn p) mapPawns.pawns.Add(p);
         }
 
@@ -39,10 +38,8 @@ namespace Verse
         {
             spawned.Remove(t);
             listerThings.Remove(t);
-            foreach (IntVec3 c in t.OccupiedRect().Cells)
-                if (c.InBounds(this)) thingGrid.ThingsListAt(c).Remove(t);
+            thingGrid.Deregister(t);
             if (t is Pawn p) mapPawns.pawns.Remove(p);
-            reservationManager.ReleaseAllOn(t);
         }
 
         // One game tick: every spawned thing ticks, and every 250th tick the rare tickers tick.
@@ -101,6 +98,16 @@ namespace Verse
             for (int i = 0; i < lists.Length; i++) lists[i] = new List<Thing>();
         }
         public List<Thing> ThingsListAt(IntVec3 c) => lists[map.CellIndex(c)];
+        public void Register(Thing t)
+        {
+            foreach (IntVec3 c in t.OccupiedRect().Cells)
+                if (c.InBounds(map)) ThingsListAt(c).Add(t);
+        }
+        public void Deregister(Thing t)
+        {
+            foreach (IntVec3 c in t.OccupiedRect().Cells)
+                if (c.InBounds(map)) ThingsListAt(c).Remove(t);
+        }
     }
 
     public class ListerThings

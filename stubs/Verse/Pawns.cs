@@ -101,7 +101,6 @@ namespace Verse
     {
         public Pawn caster;
         public ThingWithComps equipment;
-        public ThingDef projectileDef;
         public JobTarget currentTarget;
         public Pawn CasterPawn => caster;
         public ThingWithComps EquipmentSource => equipment;
@@ -110,13 +109,6 @@ namespace Verse
             currentTarget = target;
             return TryCastShot();
         }
-        protected virtual bool TryCastShot()
-        {
-            if (projectileDef == null) return false;
-            var proj = (Projectile)ThingMaker.MakeThing(projectileDef);
-            GenSpawn.Spawn(proj, caster.Position, caster.Map);
-            proj.Launch(caster, currentTarget.Cell, 1);
-            return true;
-        }
+        protected virtual bool TryCastShot() => false;
     }
 }

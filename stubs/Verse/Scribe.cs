@@ -1,16 +1,9 @@
-// Stand-in for the game's save/load Scribe. Outside a save or load (mode None) every Look leaves the value as it is.
+// Stand-in for the game's save/load Scribe: nothing is saved yet, so every Look leaves the value as it is.
 using System.Collections.Generic;
 
 namespace Verse
 {
     public interface IExposable { void ExposeData(); }
-
-    public enum LoadSaveMode { Inactive, Saving, LoadingVars }
-
-    public static class Scribe
-    {
-        public static LoadSaveMode mode = LoadSaveMode.Inactive;
-    }
 
     public static class Scribe_Values
     {

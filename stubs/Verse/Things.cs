@@ -16,7 +16,17 @@ namespace Verse
         public ThingDef stuffInt;
         public Faction factionInt;
         public bool forbidden;
-        public IntVec3 Position { get => positionInt; set => positionInt = value; }
+        // Moving a spawned thing moves it in the map's thing grid too.
+        public IntVec3 Position
+        {
+            get => positionInt;
+            set
+            {
+                mapInt?.thingGrid.Deregister(this);
+                positionInt = value;
+                mapInt?.thingGrid.Register(this);
+            }
+        }
         public Rot4 Rotation { get => rotationInt; set => rotationInt = value; }
         public Map Map => mapInt;
         public bool Destroyed => destroyed;
@@ -45,6 +55,7 @@ namespace Verse
         public virtual void Destroy(DestroyMode mode = DestroyMode.Vanish)
         {
             if (destroyed) return;
+            mapInt?.reservationManager.ReleaseAllOn(this);
             if (Spawned) DeSpawn();
             destroyed = true;
         }

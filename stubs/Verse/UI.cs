@@ -107,7 +107,6 @@ namespace Verse
 
     public class GraphicData
     {
-        public string texPath;
         public Graphic Graphic { get; } = new Graphic();
     }
 

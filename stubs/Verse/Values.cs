@@ -9,7 +9,6 @@ namespace Verse
         public int x, y, z;
         public IntVec3(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
         public static IntVec3 Invalid => new IntVec3(-1000, -1000, -1000);
-        public bool IsValid => y >= 0;
         public static IntVec3 operator +(IntVec3 a, IntVec3 b) => new IntVec3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static IntVec3 operator -(IntVec3 a, IntVec3 b) => new IntVec3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static bool operator ==(IntVec3 a, IntVec3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
@@ -18,11 +17,6 @@ namespace Verse
         public override bool Equals(object o) => o is IntVec3 v && this == v;
         public override int GetHashCode() => (x * 397) ^ (z * 7919) ^ y;
         public override string ToString() => $"({x}, {y}, {z})";
-        public static IntVec3 FromString(string s)
-        {
-            string[] p = s.Trim('(', ')').Split(',');
-            return new IntVec3(int.Parse(p[0]), int.Parse(p[1]), int.Parse(p[2]));
-        }
         public bool InBounds(Map map) => map != null && x >= 0 && z >= 0 && x < map.Size.x && z < map.Size.z;
         public List<Thing> GetThingList(Map map) => map.thingGrid.ThingsListAt(this);
         public RoofDef GetRoof(Map map) => map.roofGrid.RoofAt(this);

@@ -29,7 +29,6 @@ namespace Verse
     {
         public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, Rot4 rot = default)
         {
-            if (newThing.Destroyed) newThing.destroyed = false;
             newThing.Position = loc;
             newThing.Rotation = rot;
             newThing.SpawnSetup(map, false);
