@@ -53,9 +53,20 @@ namespace RimWorld
         public void DoFlick() => on = !on;
     }
 
+    public class CompProperties_ApparelReloadable : CompProperties
+    {
+        public int maxCharges = 1;
+        public CompProperties_ApparelReloadable() { compClass = typeof(CompApparelReloadable); }
+    }
+
     public class CompApparelReloadable : ThingComp
     {
         public int remainingCharges = 1;
+        public override void Initialize(CompProperties props)
+        {
+            base.Initialize(props);
+            if (props is CompProperties_ApparelReloadable p) remainingCharges = p.maxCharges;
+        }
         public void UsedOnce() { if (remainingCharges > 0) remainingCharges--; }
     }
 }

@@ -23,8 +23,20 @@ namespace Verse
         public IntVec3 Size => size;
         public int stackLimit = 1;
         public int maxHitPoints = 100;
+        public TickerType tickerType = TickerType.Normal;
+        public Traversability passability;
         public List<CompProperties> comps = new List<CompProperties>();
+        public List<VerbProperties> verbs = new List<VerbProperties>();
         public string LabelAsStuff => label;
+    }
+
+    public enum TickerType { Never, Normal, Rare }
+    public enum Traversability { Standable, Impassable }
+
+    public class VerbProperties
+    {
+        public Type verbClass;
+        public ThingDef defaultProjectile;
     }
 
     public class RoofDef : Def { }

@@ -42,15 +42,15 @@ namespace Verse
             if (t is Pawn p) mapPawns.pawns.Remove(p);
         }
 
-        // One game tick: every spawned thing ticks, and every 250th tick the rare tickers tick.
+        // One game tick: the normal tickers tick, and every 250th tick the rare tickers tick.
         public void Tick()
         {
             ticksGame++;
             foreach (Thing t in spawned.ToArray())
             {
                 if (t.Destroyed || t.Map != this) continue;
-                t.Tick();
-                if (ticksGame % 250 == 0 && !t.Destroyed) t.TickRare();
+                if (t.def.tickerType == TickerType.Normal) t.Tick();
+                else if (t.def.tickerType == TickerType.Rare && ticksGame % 250 == 0) t.TickRare();
             }
         }
     }

@@ -107,6 +107,7 @@ namespace Verse
 
     public class GraphicData
     {
+        public string texPath;
         public Graphic Graphic { get; } = new Graphic();
     }
 

@@ -1,6 +1,8 @@
 // Stand-in for the game's global helpers: making, spawning and placing things, logging, the current map and UI roots, textures and translation.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Verse
@@ -38,7 +40,7 @@ namespace Verse
 
     public static class GenPlace
     {
-        // Direct puts the thing on the cell; Near takes the nearest in-bounds cell without a building, by rings.
+        // Direct puts the thing on the cell; Near takes the nearest in-bounds cell that nothing impassable stands on, by rings.
         public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
         {
             if (thing.Spawned) thing.DeSpawn();
@@ -54,7 +56,7 @@ namespace Verse
                     {
                         if (Math.Max(Math.Abs(dx), Math.Abs(dz)) != r) continue;
                         IntVec3 c = center + new IntVec3(dx, 0, dz);
-                        if (!c.InBounds(map) || map.thingGrid.ThingsListAt(c).Exists(t => t is Building)) continue;
+                        if (!c.InBounds(map) || map.thingGrid.ThingsListAt(c).Exists(t => t.def.passability == Traversability.Impassable)) continue;
                         GenSpawn.Spawn(thing, c, map);
                         return true;
                     }
@@ -97,21 +99,33 @@ namespace Verse
         public static bool TutorialMode => false;
     }
 
+    // Finds a texture by path in the loaded mods' Textures/ folders or the game's own (embedded Core/Textures/).
     public static class ContentFinder<T> where T : class, new()
     {
         static readonly Dictionary<string, T> loaded = new Dictionary<string, T>();
         public static T Get(string itemPath, bool reportFailure = true)
         {
-            if (!loaded.TryGetValue(itemPath, out T item)) loaded[itemPath] = item = new T();
-            return item;
+            if (loaded.TryGetValue(itemPath, out T item)) return item;
+            string file = itemPath + ".png";
+            if (LoadedModManager.textureRoots.Exists(r => File.Exists(Path.Combine(r, file)))
+                || LoadedModManager.Core().Contains("Textures/" + file))
+                return loaded[itemPath] = new T();
+            if (reportFailure) Log.Error($"Could not load {typeof(T).Name} at {itemPath}");
+            return null;
         }
     }
 
     public static class GenText
     {
+        // The loaded Keyed text with {0}, {1}... filled; an unknown key gives the key and its arguments.
         public static string Translate(this string key, params object[] args)
         {
-            string text = key;
+            if (LoadedModManager.keyed.TryGetValue(key, out string text))
+            {
+                for (int i = 0; i < args.Length; i++) text = text.Replace("{" + i + "}", args[i]?.ToString());
+                return text;
+            }
+            text = key;
             for (int i = 0; i < args.Length; i++) text += (i == 0 ? ": " : ", ") + args[i];
             return text;
         }
