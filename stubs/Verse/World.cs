@@ -40,23 +40,19 @@ namespace Verse
 
     public static class GenPlace
     {
-        // Direct puts the thing on the cell; Near takes the nearest in-bounds cell that nothing impassable stands on, by rings.
+        // Direct puts the thing on the cell; Near takes the nearest such cell, by rings. A cell takes a thing when
+        // nothing impassable stands there, and an item only when no other item lies there.
         public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
         {
             if (thing.Spawned) thing.DeSpawn();
-            if (mode == ThingPlaceMode.Direct)
-            {
-                if (!center.InBounds(map)) return false;
-                GenSpawn.Spawn(thing, center, map);
-                return true;
-            }
-            for (int r = 0; r < Math.Max(map.Size.x, map.Size.z); r++)
+            for (int r = 0; r < (mode == ThingPlaceMode.Direct ? 1 : Math.Max(map.Size.x, map.Size.z)); r++)
                 for (int dz = -r; dz <= r; dz++)
                     for (int dx = -r; dx <= r; dx++)
                     {
-                        if (Math.Max(Math.Abs(dx), Math.Abs(dz)) != r) continue;
                         IntVec3 c = center + new IntVec3(dx, 0, dz);
-                        if (!c.InBounds(map) || map.thingGrid.ThingsListAt(c).Exists(t => t.def.passability == Traversability.Impassable)) continue;
+                        if (Math.Max(Math.Abs(dx), Math.Abs(dz)) != r || !c.InBounds(map)) continue;
+                        if (map.thingGrid.ThingsListAt(c).Exists(t => t.def.passability == Traversability.Impassable
+                            || thing.def.category == ThingCategory.Item && t.def.category == ThingCategory.Item)) continue;
                         GenSpawn.Spawn(thing, c, map);
                         return true;
                     }
