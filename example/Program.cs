@@ -1,7 +1,6 @@
 // The example plays the game's part on the stand-in: it loads the mod, builds a small map with a furnished
 // platform, presses "pack up", places the capsule's deploy blueprint and ticks until a colonist has hauled it.
 using System;
-using System.IO;
 using System.Linq;
 using BuildingCapsule;
 using Verse;
@@ -36,9 +35,7 @@ static class Program
 
     static void Main()
     {
-        string root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "About", "About.xml"))) root = Path.GetDirectoryName(root);
-        LoadedModManager.LoadMod(root);
+        LoadedModManager.LoadMod(LoadedModManager.ModRootAbove(AppContext.BaseDirectory));
 
         var map = new Map(16, 16);
         Find.CurrentMap = map;

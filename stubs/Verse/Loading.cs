@@ -40,6 +40,13 @@ namespace Verse
             }
         }
 
+        // The mod folder (the one holding About/About.xml) that holds dir, as the game finds a mod among its mods.
+        public static string ModRootAbove(string dir)
+        {
+            while (!File.Exists(Path.Combine(dir, "About", "About.xml"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
         // Names of the embedded Core/ files, as paths relative to Core/.
         internal static IEnumerable<string> Core() =>
             typeof(LoadedModManager).Assembly.GetManifestResourceNames().Select(n => n.Replace('\\', '/'));
