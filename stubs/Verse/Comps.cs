@@ -62,6 +62,18 @@ namespace RimWorld
     public class CompApparelReloadable : ThingComp
     {
         public int remainingCharges = 1;
+        Verb_LaunchProjectile verb;
+        // The verb the wearer casts, made once from the item's first verb in its def.
+        public Verb_LaunchProjectile PrimaryVerb
+        {
+            get
+            {
+                if (verb == null && parent.def.verbs.Count > 0)
+                    verb = (Verb_LaunchProjectile)Activator.CreateInstance(parent.def.verbs[0].verbClass);
+                if (verb != null) { verb.equipment = parent; verb.caster = (parent as Apparel)?.Wearer; }
+                return verb;
+            }
+        }
         public override void Initialize(CompProperties props)
         {
             base.Initialize(props);

@@ -104,8 +104,10 @@ namespace Verse
         public JobTarget currentTarget;
         public Pawn CasterPawn => caster;
         public ThingWithComps EquipmentSource => equipment;
+        // A reloadable item with no charges left cannot be used.
         public bool TryStartCastOn(JobTarget target)
         {
+            if (equipment?.GetComp<RimWorld.CompApparelReloadable>()?.remainingCharges == 0) return false;
             currentTarget = target;
             return TryCastShot();
         }
