@@ -104,4 +104,129 @@ public class JobTests
         Assert.Equal(20f, platform.GetComp<CompRefuelable>().Fuel);
         Assert.False(platform.GetComp<CompFlickable>().SwitchIsOn);
     }
+
+    [Fact]
+    public void AColonistWearingTheCapsuleThrowsItAtTheBlueprint()
+    {
+        Map map = Game.NewMap();
+        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
+        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
+        ada.apparel.Wear(capsule);
+        Game.Press(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel");
+        Find.DesignatorManager.SelectedDesignator.DesignateSingleCell(Target);
+        int blueprint = Game.Blueprint(map).thingIDNumber;
+
+        Game.TickUntil(map, () => capsule.Destroyed);
+
+        Assert.Contains("BuildingCapsule.CompBP_LogThrowerJobAccepted".Translate(ada.Label, blueprint), Log.messages);
+        Assert.Empty(ada.apparel.WornApparel);
+        Assert.Null(ada.carryTracker.CarriedThing);
+        Game.AssertRebuiltAt(map, Target);
+    }
+
+    [Fact]
+    public void TheWornCapsulesVerbSpawnsALinkedBlueprintAndUsesItsCharge()
+    {
+        Map map = Game.NewMap();
+        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
+        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
+        ada.apparel.Wear(capsule);
+        var reloadable = capsule.GetComp<CompApparelReloadable>();
+
+        Assert.True(reloadable.PrimaryVerb.TryStartCastOn(new JobTarget(Target)));
+
+        Assert.Equal(0, reloadable.remainingCharges);
+        Assert.Same(capsule, Game.Blueprint(map).TryGetComp<CompDeployPlatformBlueprint>().Capsule);
+        Game.TickUntil(map, () => capsule.Destroyed);
+        Assert.Empty(ada.apparel.WornApparel);
+        Game.AssertRebuiltAt(map, Target);
+    }
+
+    [Fact]
+    public void ACapsuleTakenOffAfterTheThrowOrderIsHauledInstead()
+    {
+        Map map = Game.NewMap();
+        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
+        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
+        ada.apparel.Wear(capsule);
+        Game.Press(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel");
+        Find.DesignatorManager.SelectedDesignator.DesignateSingleCell(Target);
+        ada.apparel.Remove(capsule);
+        GenPlace.TryPlaceThing(capsule, ada.Position, map, ThingPlaceMode.Near);
+
+        Game.TickUntil(map, () => capsule.Destroyed);
+
+        Assert.Contains("BuildingCapsule.CompBP_LogThrowerNotWearing".Translate(capsule.thingIDNumber), Log.messages);
+        Game.AssertRebuiltAt(map, Target);
+    }
+
+    [Fact]
+    public void TheCapsuleMenuOffersHaulingOnlyToAFreeLinkedBlueprint()
+    {
+        Map map = Game.NewMap();
+        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
+        Pawn ada = Game.Colonist(map, "Ada", 8, 1), bob = Game.Colonist(map, "Bob", 15, 0);
+        Assert.True(Game.Option(capsule.GetFloatMenuOptions(ada), "BuildingCapsule.Capsule_FloatMenuNoBlueprint").Disabled);
+        Assert.False(Game.Option(capsule.GetFloatMenuOptions(ada), "BuildingCapsule.CapsuleComp_ExtractLabel").Disabled);
+        Game.Deploy(capsule, Target);
+
+        Game.Option(capsule.GetFloatMenuOptions(ada), "BuildingCapsule.Capsule_FloatMenuHaul").action();
+
+        Assert.Same(capsule, ada.CurJob.targetB.Thing);
+        Assert.True(Game.Option(capsule.GetFloatMenuOptions(bob), "BuildingCapsule.Capsule_FloatMenuCannotReach").Disabled);
+        Game.TickUntil(map, () => capsule.Destroyed);
+        Game.AssertRebuiltAt(map, Target);
+    }
+
+    [Fact]
+    public void TheBlueprintMenuPrioritizesCancelsAndTellsWhenTheCapsuleIsOutOfReachOrGone()
+    {
+        Map map = Game.NewMap();
+        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
+        Pawn ada = Game.Colonist(map, "Ada", 8, 1), bob = Game.Colonist(map, "Bob", 15, 0);
+        Thing blueprint = Game.Deploy(capsule, Target);
+
+        Game.Option(blueprint.GetFloatMenuOptions(ada), "BuildingCapsule.Blueprint_Prioritize").action();
+        Assert.Same(blueprint, ada.CurJob.targetA.Thing);
+        Assert.True(map.reservationManager.IsReservedByAnyoneOf(capsule, Faction.OfPlayer));
+        Game.Option(blueprint.GetFloatMenuOptions(ada), "BuildingCapsule.Blueprint_CancelFloatMenu").action();
+        Assert.True(blueprint.Destroyed);
+
+        blueprint = Game.Deploy(capsule, Target);
+        Game.Press(blueprint.GetGizmos(), "BuildingCapsule.Blueprint_CancelGizmoLabel");
+        Assert.True(blueprint.Destroyed);
+
+        blueprint = Game.Deploy(capsule, Target);
+        bob.carryTracker.TryStartCarry(capsule);
+        Assert.True(Game.Option(blueprint.GetFloatMenuOptions(ada), "BuildingCapsule.Blueprint_CannotReach").Disabled);
+        capsule.Destroy(DestroyMode.Vanish);
+        Assert.True(Game.Option(blueprint.GetFloatMenuOptions(ada), "BuildingCapsule.Blueprint_CapsuleNotExist").Disabled);
+        Assert.Single(blueprint.GetFloatMenuOptions(ada));
+    }
+
+    [Fact]
+    public void ACapsuleProjectileDeploysItsPlatformAndRemovesItselfOnImpact()
+    {
+        Map map = Game.NewMap();
+        CompBuildingCapsule packed = Game.PackedCapsule(map).GetComp<CompBuildingCapsule>();
+        var projectile = (Projectile_Capsule)ThingMaker.MakeThing(Game.Def("Projectile_BuildingCapsule"));
+        var comp = projectile.GetComp<CompCapsuleProjectile>();
+        comp.storedBuildings = packed.StoredBuildings;
+        comp.storedRoofs = packed.StoredRoofs;
+        comp.customName = "Base";
+
+        comp.Deploy(Target, map);
+
+        var platform = (Building_Platform)map.spawned.Single(t => t.Position == Target);
+        Assert.Equal("Construction_Platform_S", platform.def.defName);
+        Assert.Equal("Base", platform.CustomName);
+        Assert.Equal("Wall", map.spawned.Single(t => t.Position == new IntVec3(10, 0, 12)).def.defName);
+        Assert.NotNull(map.roofGrid.RoofAt(new IntVec3(11, 0, 12)));
+
+        GenSpawn.Spawn(projectile, new IntVec3(5, 0, 5), map);
+        projectile.Launch(platform, new IntVec3(6, 0, 6), 2);
+        map.Tick();
+        map.Tick();
+        Assert.True(projectile.Destroyed);
+    }
 }
