@@ -70,13 +70,15 @@ public static class Game
 
     public static Thing_BuildingCapsule PackedCapsule(Map map) => PackUp(Furnished(map));
 
-    // Presses the capsule's deploy command and places the blueprint at the cell.
-    public static Thing Deploy(Thing capsule, IntVec3 cell)
+    // Presses the command that selects a deploy designator and places the blueprint at the cell.
+    public static Thing Designate(IEnumerable<Gizmo> gizmos, string key, IntVec3 cell)
     {
-        Press(capsule.GetGizmos(), "BuildingCapsule.CapsuleComp_DeployLabel");
+        Press(gizmos, key);
         Find.DesignatorManager.SelectedDesignator.DesignateSingleCell(cell);
-        return Blueprint(capsule.Map);
+        return Blueprint(Find.CurrentMap);
     }
+
+    public static Thing Deploy(Thing capsule, IntVec3 cell) => Designate(capsule.GetGizmos(), "BuildingCapsule.CapsuleComp_DeployLabel", cell);
 
     public static Thing Blueprint(Map map) => map.listerThings.ThingsOfDef(Def("Blueprint_DeployPlatform")).SingleOrDefault();
 

@@ -10,6 +10,17 @@ public class JobTests
 {
     static readonly IntVec3 Target = new IntVec3(10, 0, 10);
 
+    // A packed capsule worn by Ada at (8,1).
+    static Thing_BuildingCapsule WornByAda(Map map, out Pawn ada)
+    {
+        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
+        ada = Game.Colonist(map, "Ada", 8, 1);
+        ada.apparel.Wear(capsule);
+        return capsule;
+    }
+
+    static Thing Throw(Thing_BuildingCapsule capsule) => Game.Designate(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel", Target);
+
     [Fact]
     public void PackUpTakesEverythingOnThePlatformIntoANamedCapsule()
     {
@@ -109,12 +120,8 @@ public class JobTests
     public void AColonistWearingTheCapsuleThrowsItAtTheBlueprint()
     {
         Map map = Game.NewMap();
-        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
-        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
-        ada.apparel.Wear(capsule);
-        Game.Press(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel");
-        Find.DesignatorManager.SelectedDesignator.DesignateSingleCell(Target);
-        int blueprint = Game.Blueprint(map).thingIDNumber;
+        Thing_BuildingCapsule capsule = WornByAda(map, out Pawn ada);
+        int blueprint = Throw(capsule).thingIDNumber;
 
         Game.TickUntil(map, () => capsule.Destroyed);
 
@@ -128,9 +135,7 @@ public class JobTests
     public void TheWornCapsulesVerbSpawnsALinkedBlueprintAndUsesItsCharge()
     {
         Map map = Game.NewMap();
-        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
-        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
-        ada.apparel.Wear(capsule);
+        Thing_BuildingCapsule capsule = WornByAda(map, out Pawn ada);
         var reloadable = capsule.GetComp<CompApparelReloadable>();
 
         Assert.True(reloadable.PrimaryVerb.TryStartCastOn(new JobTarget(Target)));
@@ -146,11 +151,8 @@ public class JobTests
     public void ACapsuleTakenOffAfterTheThrowOrderIsHauledInstead()
     {
         Map map = Game.NewMap();
-        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
-        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
-        ada.apparel.Wear(capsule);
-        Game.Press(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel");
-        Find.DesignatorManager.SelectedDesignator.DesignateSingleCell(Target);
+        Thing_BuildingCapsule capsule = WornByAda(map, out Pawn ada);
+        Throw(capsule);
         ada.apparel.Remove(capsule);
         GenPlace.TryPlaceThing(capsule, ada.Position, map, ThingPlaceMode.Near);
 
