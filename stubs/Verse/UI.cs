@@ -24,11 +24,28 @@ namespace Verse
         public static GameFont Font { get; set; }
     }
 
+    // One control drawn in a frame: "label", "button" or "field", with its text.
+    public class Widget
+    {
+        public string kind, text;
+        public override string ToString() => kind + ":" + text;
+    }
+
+    // Immediate-mode widgets: each frame records what it draws, in order, so a driver can see it; the
+    // button at clickAt reports a click and the field at typeAt returns typed, as set from the last frame.
     public static class Widgets
     {
-        public static void Label(Rect rect, string label) { }
-        public static bool ButtonText(Rect rect, string label, bool drawBackground = true, bool doMouseoverSound = true, bool active = true, object anchor = null) => false;
-        public static string TextField(Rect rect, string text) => text;
+        public static readonly List<Widget> Drawn = new List<Widget>();
+        public static int clickAt = -1, typeAt = -1;
+        public static string typed;
+        static int Draw(string kind, string text)
+        {
+            Drawn.Add(new Widget { kind = kind, text = text });
+            return Drawn.Count - 1;
+        }
+        public static void Label(Rect rect, string label) => Draw("label", label);
+        public static bool ButtonText(Rect rect, string label, bool drawBackground = true, bool doMouseoverSound = true, bool active = true, object anchor = null) => Draw("button", label) == clickAt && active;
+        public static string TextField(Rect rect, string text) => Draw("field", text) == typeAt ? typed : text;
         public static void BeginScrollView(Rect outRect, ref Vector2 scrollPosition, Rect viewRect) { }
         public static void EndScrollView() { }
         public static void DrawAltRect(Rect rect) { }
@@ -43,7 +60,13 @@ namespace Verse
         public virtual Vector2 InitialSize => new Vector2(500f, 500f);
         public abstract void DoWindowContents(Rect inRect);
         public virtual void OnAcceptKeyPressed() => Close();
-        public virtual void WindowOnGUI() => DoWindowContents(new Rect(0f, 0f, windowRect.width, windowRect.height));
+        // Draws the contents, then the close cross as a button labelled "X".
+        public virtual void WindowOnGUI()
+        {
+            DoWindowContents(new Rect(0f, 0f, windowRect.width, windowRect.height));
+            if (doCloseX && Widgets.ButtonText(new Rect(windowRect.width - 18f, 0f, 18f, 18f), "X"))
+                Close();
+        }
         public void Close(bool doCloseSound = true) => stack?.Windows.Remove(this);
     }
 
@@ -56,6 +79,24 @@ namespace Verse
             w.windowRect = new Rect((UI.screenWidth - size.x) / 2f, (UI.screenHeight - size.y) / 2f, size.x, size.y);
             w.stack = this;
             Windows.Add(w);
+        }
+
+        // One frame: every open window draws with the given key event (or none); returns what was drawn,
+        // and the pending click, typing and key are used up.
+        public List<Widget> WindowStackOnGUI(Event input = null)
+        {
+            Widgets.Drawn.Clear();
+            Event.current = input ?? new Event();
+            foreach (Window w in Windows.ToArray()) w.WindowOnGUI();
+            Widgets.clickAt = Widgets.typeAt = -1;
+            Event.current = new Event();
+            return new List<Widget>(Widgets.Drawn);
+        }
+
+        // The accept key goes to the topmost window.
+        public void AcceptKeyPressed()
+        {
+            if (Windows.Count > 0) Windows[Windows.Count - 1].OnAcceptKeyPressed();
         }
     }
 
