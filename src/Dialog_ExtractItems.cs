@@ -47,10 +47,10 @@ public class Dialog_ExtractItems : Window
     public Dialog_ExtractItems(CompBuildingCapsule comp) : base(null)
     {
         this.capsuleComp = comp;
-        // The map and drop cell are captured once here; if the capsule later moves, extracted
-        // items still land at this original cell.
-        this.map = comp.parent.Map;
-        this.dropPosition = comp.parent.Position;
+        // The map and drop cell are captured once here (a worn capsule's are its wearer's); if the
+        // capsule later moves, extracted items still land at this original cell.
+        this.map = comp.parent.MapHeld;
+        this.dropPosition = comp.parent.PositionHeld;
 
         this.doCloseX = true;
         this.doCloseButton = false;

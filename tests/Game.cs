@@ -20,6 +20,7 @@ public static class Game
         map.terrainGrid.defaultTerrain = DefDatabase<TerrainDef>.GetNamed("Soil");
         Find.CurrentMap = map;
         Find.DesignatorManager.Deselect();
+        Find.WindowStack = new WindowStack();
         Log.messages.Clear();
         return map;
     }
@@ -42,6 +43,27 @@ public static class Game
 
     public static void Press(IEnumerable<Gizmo> gizmos, string key) =>
         gizmos.OfType<Command_Action>().Single(c => c.defaultLabel == key.Translate()).action();
+
+    // One frame of the open windows; what they drew.
+    public static List<Widget> Frame(UnityEngine.Event input = null) => Find.WindowStack.WindowStackOnGUI(input);
+
+    static int IndexOf(string kind, string text, int nth) =>
+        Frame().Select((w, i) => (w, i)).Where(p => p.w.kind == kind && (text == null || p.w.text == text)).ElementAt(nth).i;
+
+    // Clicks the nth button with this text on the next frame.
+    public static void Click(string text, int nth = 0)
+    {
+        Widgets.clickAt = IndexOf("button", text, nth);
+        Frame();
+    }
+
+    // Types into the nth text field on the next frame.
+    public static void Type(string text, int nth = 0)
+    {
+        Widgets.typeAt = IndexOf("field", null, nth);
+        Widgets.typed = text;
+        Frame();
+    }
 
     public static FloatMenuOption Option(IEnumerable<FloatMenuOption> options, string key, params object[] args) =>
         options.Single(o => o.Label == key.Translate(args));

@@ -29,6 +29,9 @@ namespace Verse
         }
         public Rot4 Rotation { get => rotationInt; set => rotationInt = value; }
         public Map Map => mapInt;
+        // A worn item is held where its wearer is.
+        public Map MapHeld => Spawned ? Map : (this as Apparel)?.Wearer?.Map;
+        public IntVec3 PositionHeld => Spawned ? Position : (this as Apparel)?.Wearer?.Position ?? Position;
         public bool Destroyed => destroyed;
         public bool Spawned => mapInt != null;
         public int HitPoints { get; set; }
