@@ -11,6 +11,8 @@ public class DialogTests
 
     static string[] Rows() => Game.Frame().Where(w => w.kind == "label").Skip(1).Select(w => w.text).ToArray();
 
+    static string[] Fields() => Game.Frame().Where(w => w.kind == "field").Select(w => w.text).ToArray();
+
     [Fact]
     public void PlatformRenameCommandNamesThePlatformWithTheTrimmedText()
     {
@@ -78,7 +80,7 @@ public class DialogTests
 
         Thing steel = map.listerThings.ThingsOfDef(Game.Def("Steel")).Single();
         Assert.True(steel.Spawned && steel.stackCount == 50);
-        Assert.True(System.Math.Abs(steel.Position.x - 2) <= 1 && System.Math.Abs(steel.Position.z - 2) <= 1);
+        Assert.True(steel.Position.DistanceToSquared(capsule.Position) <= 2);
         Assert.Equal(new[] { "Beam" }, capsule.GetComp<CompBuildingCapsule>().StoredPlatformState.storedStorageItems.Single().items.Select(t => t.def.defName));
         Assert.Equal(new[] { "beam（wood） x10", "Wood x20" }, Rows());
     }
@@ -99,7 +101,7 @@ public class DialogTests
         Game.Click("BuildingCapsule.DialogExtract_Confirm".Translate());
         Thing wood = map.listerThings.ThingsOfDef(Game.Def("WoodLog")).Single(t => t.Spawned);
         Assert.Equal(20, wood.stackCount);
-        Assert.True(System.Math.Abs(wood.Position.x - 8) <= 1 && System.Math.Abs(wood.Position.z - 1) <= 1);
+        Assert.True(wood.Position.DistanceToSquared(ada.Position) <= 2);
     }
 
     [Fact]
@@ -112,13 +114,13 @@ public class DialogTests
         Game.Type("999", 2);
         Game.Type("30", 1);
         Game.Click(">", 0);
-        Assert.Equal("999", Game.Frame().Where(w => w.kind == "field").ElementAt(2).text);
+        Assert.Equal("999", Fields()[2]);
         Assert.Contains("BuildingCapsule.DialogExtract_Summary".Translate(51), Rows());
         Game.Click("BuildingCapsule.DialogExtract_Confirm".Translate());
 
         Assert.Equal((30, 20, 1, 9, 20), (Count(map, "Steel"), state.storedStorageItems.Single().items[0].stackCount, Count(map, "Beam"), state.storedStorageItems.Single().items[1].stackCount, Count(map, "WoodLog")));
         Assert.Empty(state.droppedItems);
-        Assert.Equal(new[] { "1", "20" }, Game.Frame().Where(w => w.kind == "field").Select(w => w.text));
+        Assert.Equal(new[] { "1", "20" }, Fields());
         Game.Click(">>", 0);
         Game.Click("BuildingCapsule.DialogExtract_Confirm".Translate());
 
