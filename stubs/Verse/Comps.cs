@@ -37,6 +37,7 @@ namespace RimWorld
         public float StoredEnergy => stored;
         public CompProperties_Battery Props => (CompProperties_Battery)props;
         public void SetStoredEnergyPct(float pct) => stored = Props.storedEnergyMax * pct;
+        public override void PostExposeData() => Scribe_Values.Look(ref stored, "storedPower");
     }
 
     public class CompRefuelable : ThingComp
@@ -44,6 +45,7 @@ namespace RimWorld
         float fuel;
         public float Fuel => fuel;
         public void Refuel(float amount) => fuel += amount;
+        public override void PostExposeData() => Scribe_Values.Look(ref fuel, "fuel");
     }
 
     public class CompFlickable : ThingComp
@@ -51,6 +53,7 @@ namespace RimWorld
         bool on = true;
         public bool SwitchIsOn => on;
         public void DoFlick() => on = !on;
+        public override void PostExposeData() => Scribe_Values.Look(ref on, "switchOn", true);
     }
 
     public class CompProperties_ApparelReloadable : CompProperties
@@ -80,5 +83,6 @@ namespace RimWorld
             if (props is CompProperties_ApparelReloadable p) remainingCharges = p.maxCharges;
         }
         public void UsedOnce() { if (remainingCharges > 0) remainingCharges--; }
+        public override void PostExposeData() => Scribe_Values.Look(ref remainingCharges, "remainingCharges");
     }
 }

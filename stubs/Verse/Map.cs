@@ -42,6 +42,14 @@ namespace Verse
             if (t is Pawn p) mapPawns.pawns.Remove(p);
         }
 
+        // A map's save beside its things: the default terrain, and each cell's roof and terrain.
+        public void ExposeData()
+        {
+            Scribe_Defs.Look(ref terrainGrid.defaultTerrain, "defaultTerrain");
+            roofGrid.ExposeData();
+            terrainGrid.ExposeData();
+        }
+
         // One game tick: the normal tickers tick, and every 250th tick the rare tickers tick.
         public void Tick()
         {
@@ -62,6 +70,7 @@ namespace Verse
         public RoofGrid(Map map) { this.map = map; roofs = new RoofDef[map.Size.x * map.Size.z]; }
         public RoofDef RoofAt(IntVec3 c) => roofs[map.CellIndex(c)];
         public void SetRoof(IntVec3 c, RoofDef def) => roofs[map.CellIndex(c)] = def;
+        public void ExposeData() => Scribe.LookArray(roofs, "roofs");
     }
 
     public class TerrainGrid
@@ -77,6 +86,11 @@ namespace Verse
         }
         public TerrainDef TerrainAt(IntVec3 c) => top[map.CellIndex(c)] ?? defaultTerrain;
         public TerrainDef UnderTerrainAt(IntVec3 c) => under[map.CellIndex(c)];
+        public void ExposeData()
+        {
+            Scribe.LookArray(top, "terrains");
+            Scribe.LookArray(under, "underTerrains");
+        }
         // Laying a floor keeps what was there as the under-terrain; removing it brings that back.
         public void SetTerrain(IntVec3 c, TerrainDef def)
         {

@@ -27,6 +27,16 @@ namespace Verse
         public bool Drafted => drafted;
         public Job CurJob => jobs.curJob;
         public override void Tick() => jobs.JobTrackerTick();
+        // A pawn's save holds its name and, deep, what it wears.
+        public override void ExposeData()
+        {
+            base.ExposeData();
+            Scribe_Values.Look(ref name, "name");
+            List<Apparel> worn = apparel.WornApparel;
+            Scribe_Collections.Look(ref worn, "apparel", LookMode.Deep);
+            if (Scribe.mode == LoadSaveMode.LoadingVars && worn != null)
+                foreach (Apparel ap in worn) apparel.Wear(ap);
+        }
     }
 
     public class ApparelTracker
@@ -87,6 +97,13 @@ namespace Verse
             this.launcher = launcher;
             destination = target;
             ticksToImpact = ticks;
+        }
+        public override void ExposeData()
+        {
+            base.ExposeData();
+            Scribe_References.Look(ref launcher, "launcher");
+            Scribe_Values.Look(ref destination, "destination");
+            Scribe_Values.Look(ref ticksToImpact, "ticksToImpact");
         }
         public override void Tick()
         {

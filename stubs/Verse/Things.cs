@@ -41,7 +41,24 @@ namespace Verse
         public virtual string Label => stackCount > 1 ? $"{def.label} x{stackCount}" : def.label;
         public virtual string LabelCap => Label.CapitalizeFirst();
         public virtual string GetInspectString() => "";
-        public virtual void ExposeData() { }
+        // Saves what a thing is; on loading, the ID lets references find it, and later things get higher IDs.
+        public virtual void ExposeData()
+        {
+            Scribe_Values.Look(ref thingIDNumber, "id");
+            Scribe_Values.Look(ref stackCount, "stackCount", 1);
+            Scribe_Values.Look(ref positionInt, "pos", IntVec3.Invalid);
+            Scribe_Values.Look(ref rotationInt, "rot");
+            Scribe_Values.Look(ref forbidden, "forbidden");
+            int hitPoints = HitPoints;
+            Scribe_Values.Look(ref hitPoints, "hitPoints");
+            HitPoints = hitPoints;
+            bool player = factionInt == Faction.OfPlayer;
+            Scribe_Values.Look(ref player, "player");
+            factionInt = player ? Faction.OfPlayer : null;
+            if (Scribe.mode != LoadSaveMode.LoadingVars) return;
+            Scribe.things[thingIDNumber] = this;
+            nextID = System.Math.Max(nextID, thingIDNumber + 1);
+        }
         public virtual void PostMake() { HitPoints = def.maxHitPoints; }
         public virtual void SpawnSetup(Map map, bool respawningAfterLoad)
         {

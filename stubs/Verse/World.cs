@@ -29,11 +29,11 @@ namespace Verse
 
     public static class GenSpawn
     {
-        public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, Rot4 rot = default)
+        public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, Rot4 rot = default, bool respawningAfterLoad = false)
         {
             newThing.Position = loc;
             newThing.Rotation = rot;
-            newThing.SpawnSetup(map, false);
+            newThing.SpawnSetup(map, respawningAfterLoad);
             return newThing;
         }
     }
