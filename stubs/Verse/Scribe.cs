@@ -42,11 +42,7 @@ namespace Verse
             map.ExposeData();
             Scribe_Collections.Look(ref spawned, "things", LookMode.Deep);
             mode = LoadSaveMode.ResolvingCrossRefs;
-            foreach (var (obj, e) in loaded)
-            {
-                node = e;
-                Expose(obj);
-            }
+            foreach (var (obj, e) in loaded) ExposeUnder(e, obj);
             mode = LoadSaveMode.Inactive;
             loaded.Clear();
             things.Clear();
@@ -80,33 +76,34 @@ namespace Verse
         {
             if (v == null) return Null(label);
             var e = new XElement(label);
-            if (v is Thing t) e.Add(new XAttribute("def", t.def.defName), new XAttribute("stuff", t.Stuff?.defName ?? ""));
-            XElement parent = node;
-            node = e;
-            Expose(v);
-            node = parent;
+            if (v is Thing t)
+            {
+                e.SetAttributeValue("def", t.def.defName);
+                e.SetAttributeValue("stuff", t.Stuff?.defName);
+            }
+            ExposeUnder(e, v);
             return e;
         }
 
         internal static object ReadDeep(XElement e, Type type)
         {
             if (e.Attribute("IsNull") != null) return null;
-            string stuff = (string)e.Attribute("stuff");
             object v = typeof(Thing).IsAssignableFrom(type)
-                ? ThingMaker.MakeThing((ThingDef)FromText((string)e.Attribute("def"), typeof(ThingDef)), (ThingDef)FromText(stuff == "" ? null : stuff, typeof(ThingDef)))
+                ? ThingMaker.MakeThing((ThingDef)FromText((string)e.Attribute("def"), typeof(ThingDef)), (ThingDef)FromText((string)e.Attribute("stuff"), typeof(ThingDef)))
                 : Activator.CreateInstance(type, true);
             loaded.Add((v, e));
-            XElement parent = node;
-            node = e;
-            Expose(v);
-            node = parent;
+            ExposeUnder(e, v);
             return v;
         }
 
-        static void Expose(object v)
+        // Runs the object's ExposeData with its own element as the current node.
+        static void ExposeUnder(XElement e, object v)
         {
+            XElement parent = node;
+            node = e;
             if (v is Thing t) t.ExposeData();
             else ((IExposable)v).ExposeData();
+            node = parent;
         }
 
         // An array of values, such as a grid's cells, saved as a list.
