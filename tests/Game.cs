@@ -102,6 +102,32 @@ public static class Game
 
     public static Thing Deploy(Thing capsule, IntVec3 cell) => Designate(capsule.GetGizmos(), "BuildingCapsule.CapsuleComp_DeployLabel", cell);
 
+    // The cell the job tests deploy and throw at.
+    public static readonly IntVec3 Target = new IntVec3(10, 0, 10);
+
+    // A packed capsule worn by Ada at (8,1).
+    public static Thing_BuildingCapsule WornByAda(Map map, out Pawn ada)
+    {
+        Thing_BuildingCapsule capsule = PackedCapsule(map);
+        ada = Colonist(map, "Ada", 8, 1);
+        ada.apparel.Wear(capsule);
+        return capsule;
+    }
+
+    public static Thing Throw(Thing_BuildingCapsule capsule) => Designate(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel", Target);
+
+    // A capsule projectile, not spawned, carrying a packed capsule's buildings and roofs and the name "Base".
+    public static Projectile_Capsule CarryingProjectile(Map map)
+    {
+        CompBuildingCapsule packed = PackedCapsule(map).GetComp<CompBuildingCapsule>();
+        var projectile = (Projectile_Capsule)ThingMaker.MakeThing(Def("Projectile_BuildingCapsule"));
+        var comp = projectile.GetComp<CompCapsuleProjectile>();
+        comp.storedBuildings = packed.StoredBuildings;
+        comp.storedRoofs = packed.StoredRoofs;
+        comp.customName = "Base";
+        return projectile;
+    }
+
     public static Thing Blueprint(Map map) => map.listerThings.ThingsOfDef(Def("Blueprint_DeployPlatform")).SingleOrDefault();
 
     public static void TickUntil(Map map, Func<bool> done)

@@ -8,18 +8,7 @@ using Xunit;
 // One test a job of ../shared/JOBS.md, started as the game starts it, then the branches those jobs rest on.
 public class JobTests
 {
-    static readonly IntVec3 Target = new IntVec3(10, 0, 10);
-
-    // A packed capsule worn by Ada at (8,1).
-    static Thing_BuildingCapsule WornByAda(Map map, out Pawn ada)
-    {
-        Thing_BuildingCapsule capsule = Game.PackedCapsule(map);
-        ada = Game.Colonist(map, "Ada", 8, 1);
-        ada.apparel.Wear(capsule);
-        return capsule;
-    }
-
-    static Thing Throw(Thing_BuildingCapsule capsule) => Game.Designate(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel", Target);
+    static readonly IntVec3 Target = Game.Target;
 
     [Fact]
     public void PackUpTakesEverythingOnThePlatformIntoANamedCapsule()
@@ -120,8 +109,8 @@ public class JobTests
     public void AColonistWearingTheCapsuleThrowsItAtTheBlueprint()
     {
         Map map = Game.NewMap();
-        Thing_BuildingCapsule capsule = WornByAda(map, out Pawn ada);
-        int blueprint = Throw(capsule).thingIDNumber;
+        Thing_BuildingCapsule capsule = Game.WornByAda(map, out Pawn ada);
+        int blueprint = Game.Throw(capsule).thingIDNumber;
 
         Game.TickUntil(map, () => capsule.Destroyed);
 
@@ -135,7 +124,7 @@ public class JobTests
     public void TheWornCapsulesVerbSpawnsALinkedBlueprintAndUsesItsCharge()
     {
         Map map = Game.NewMap();
-        Thing_BuildingCapsule capsule = WornByAda(map, out Pawn ada);
+        Thing_BuildingCapsule capsule = Game.WornByAda(map, out Pawn ada);
         var reloadable = capsule.GetComp<CompApparelReloadable>();
 
         Assert.True(reloadable.PrimaryVerb.TryStartCastOn(new JobTarget(Target)));
@@ -151,8 +140,8 @@ public class JobTests
     public void ACapsuleTakenOffAfterTheThrowOrderIsHauledInstead()
     {
         Map map = Game.NewMap();
-        Thing_BuildingCapsule capsule = WornByAda(map, out Pawn ada);
-        Throw(capsule);
+        Thing_BuildingCapsule capsule = Game.WornByAda(map, out Pawn ada);
+        Game.Throw(capsule);
         ada.apparel.Remove(capsule);
         GenPlace.TryPlaceThing(capsule, ada.Position, map, ThingPlaceMode.Near);
 
@@ -210,12 +199,8 @@ public class JobTests
     public void ACapsuleProjectileDeploysItsPlatformAndRemovesItselfOnImpact()
     {
         Map map = Game.NewMap();
-        CompBuildingCapsule packed = Game.PackedCapsule(map).GetComp<CompBuildingCapsule>();
-        var projectile = (Projectile_Capsule)ThingMaker.MakeThing(Game.Def("Projectile_BuildingCapsule"));
+        Projectile_Capsule projectile = Game.CarryingProjectile(map);
         var comp = projectile.GetComp<CompCapsuleProjectile>();
-        comp.storedBuildings = packed.StoredBuildings;
-        comp.storedRoofs = packed.StoredRoofs;
-        comp.customName = "Base";
 
         comp.Deploy(Target, map);
 

@@ -6,18 +6,15 @@ using Xunit;
 // Job 9 of ../shared/JOBS.md: a map saved and loaded through the stand-in's Scribe and the mod's ExposeData.
 public class SaveLoadTests
 {
-    static readonly IntVec3 Target = new IntVec3(10, 0, 10);
+    static readonly IntVec3 Target = Game.Target;
 
     [Fact]
     public void ACapsuleItsBlueprintAndANamedPlatformComeBackTheSameAndTheCapsuleDeploys()
     {
         Map map = Game.NewMap();
-        Building_Platform furnished = Game.Furnished(map);
-        furnished.CustomName = "Base";
-        Thing_BuildingCapsule capsule = Game.PackUp(furnished);
-        Pawn ada = Game.Colonist(map, "Ada", 8, 1);
-        ada.apparel.Wear(capsule);
-        Game.Designate(capsule.GetWornGizmos(), "BuildingCapsule.Capsule_ThrowGizmoLabel", Target);
+        Thing_BuildingCapsule capsule = Game.WornByAda(map, out _);
+        capsule.GetComp<CompBuildingCapsule>().CustomName = "Base";
+        Game.Throw(capsule);
         var named = (Building_Platform)Game.Spawn(map, "Construction_Platform_S", 12, 2);
         named.CustomName = "Mine";
 
@@ -41,11 +38,7 @@ public class SaveLoadTests
     public void ALoadedCapsuleProjectileDeploysWhatItCarried()
     {
         Map map = Game.NewMap();
-        CompBuildingCapsule packed = Game.PackedCapsule(map).GetComp<CompBuildingCapsule>();
-        var comp = Game.Spawn(map, "Projectile_BuildingCapsule", 5, 5).TryGetComp<CompCapsuleProjectile>();
-        comp.storedBuildings = packed.StoredBuildings;
-        comp.storedRoofs = packed.StoredRoofs;
-        comp.customName = "Base";
+        var comp = GenSpawn.Spawn(Game.CarryingProjectile(map), new IntVec3(5, 0, 5), map).TryGetComp<CompCapsuleProjectile>();
         comp.platformDef = Game.Def("Construction_Platform_S");
 
         string save = Scribe.SaveMap(map);
