@@ -70,11 +70,11 @@ namespace BuildingCapsule
             Scribe_Values.Look(ref customName, "customName");
             Scribe_Values.Look(ref platformDefName, "platformDefName");
             // Building entries and the platform state are saved deep, so each writes its own
-            // fields. Roofs and terrains are def lists saved in value mode.
+            // fields. Roofs and terrains are def lists saved in def mode.
             Scribe_Collections.Look(ref storedBuildings, "storedBuildings", LookMode.Deep);
             Scribe_Deep.Look(ref storedPlatformState, "storedPlatformState");
-            Scribe_Collections.Look(ref storedRoofs, "storedRoofs", LookMode.Value);
-            Scribe_Collections.Look(ref storedTerrains, "storedTerrains", LookMode.Value);
+            Scribe_Collections.Look(ref storedRoofs, "storedRoofs", LookMode.Def);
+            Scribe_Collections.Look(ref storedTerrains, "storedTerrains", LookMode.Def);
         }
 
         public override IEnumerable<Gizmo> CompGetGizmosExtra()

@@ -20,7 +20,7 @@ namespace BuildingCapsule
         {
             base.PostExposeData();
             Scribe_Collections.Look(ref storedBuildings, "storedBuildings", LookMode.Deep);
-            Scribe_Collections.Look(ref storedRoofs, "storedRoofs", LookMode.Value);
+            Scribe_Collections.Look(ref storedRoofs, "storedRoofs", LookMode.Def);
             Scribe_Values.Look(ref customName, "customName");
             Scribe_Defs.Look(ref platformDef, "platformDef");
             Scribe_Values.Look(ref platformDefName, "platformDefName");

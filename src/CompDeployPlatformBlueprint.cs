@@ -50,7 +50,7 @@ namespace BuildingCapsule
             base.PostExposeData();
             Scribe_References.Look(ref capsule, "capsule");
             Scribe_Collections.Look(ref storedBuildings, "storedBuildings", LookMode.Deep);
-            Scribe_Collections.Look(ref storedRoofs, "storedRoofs", LookMode.Value);
+            Scribe_Collections.Look(ref storedRoofs, "storedRoofs", LookMode.Def);
             Scribe_Values.Look(ref customName, "customName");
             Scribe_Values.Look(ref platformOrigin, "platformOrigin");
             Scribe_Values.Look(ref jobCreated, "jobCreated", false);

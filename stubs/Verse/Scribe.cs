@@ -1,6 +1,6 @@
 // Stand-in for the game's save/load Scribe: a plain XML document. Saving writes each Look under the current node.
-// Loading reads the values back and remakes deep-saved things from their defs through ThingMaker; then every loaded
-// object's ExposeData runs once more, so that references, saved as thing IDs, are set to the loaded things.
+// Loading reads the values back (a def only in def mode) and remakes deep-saved things from their defs through ThingMaker;
+// then every loaded object's ExposeData runs once more, so that references, saved as thing IDs, are set to the loaded things.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,11 +52,19 @@ namespace Verse
 
         internal static string ToText(object v) => v is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : v.ToString();
 
+        // A def by its name, as def mode and a thing's def and stuff load it.
+        internal static object DefNamed(string s, Type t) =>
+            s == null ? null : typeof(DefDatabase<>).MakeGenericType(t).GetMethod("GetNamed").Invoke(null, new object[] { s, true });
+
+        // Value mode parses plain values only: a def saved as a value does not load, as in the game.
         internal static object FromText(string s, Type t)
         {
             if (s == null) return null;
             if (typeof(Def).IsAssignableFrom(t))
-                return typeof(DefDatabase<>).MakeGenericType(t).GetMethod("GetNamed").Invoke(null, new object[] { s, true });
+            {
+                Log.Error($"Cannot load {t.Name} '{s}' as a value; defs load in def mode");
+                return null;
+            }
             if (t == typeof(IntVec3))
             {
                 int[] p = s.Trim('(', ')').Split(',').Select(int.Parse).ToArray();
@@ -70,7 +78,8 @@ namespace Verse
 
         internal static XElement WriteValue(string label, object v) => v == null ? Null(label) : new XElement(label, ToText(v));
 
-        internal static object ReadValue(XElement e, Type t) => e.Attribute("IsNull") != null ? null : FromText(e.Value, t);
+        internal static object ReadValue(XElement e, Type t, bool def = false) =>
+            e.Attribute("IsNull") != null ? null : def ? DefNamed(e.Value, t) : FromText(e.Value, t);
 
         internal static XElement WriteDeep(string label, object v)
         {
@@ -89,7 +98,7 @@ namespace Verse
         {
             if (e.Attribute("IsNull") != null) return null;
             object v = typeof(Thing).IsAssignableFrom(type)
-                ? ThingMaker.MakeThing((ThingDef)FromText((string)e.Attribute("def"), typeof(ThingDef)), (ThingDef)FromText((string)e.Attribute("stuff"), typeof(ThingDef)))
+                ? ThingMaker.MakeThing((ThingDef)DefNamed((string)e.Attribute("def"), typeof(ThingDef)), (ThingDef)DefNamed((string)e.Attribute("stuff"), typeof(ThingDef)))
                 : Activator.CreateInstance(type, true);
             loaded.Add((v, e));
             ExposeUnder(e, v);
@@ -106,11 +115,11 @@ namespace Verse
             node = parent;
         }
 
-        // An array of values, such as a grid's cells, saved as a list.
+        // An array of defs, such as a grid's cells, saved as a list.
         internal static void LookArray<T>(T[] array, string label)
         {
             List<T> list = array.ToList();
-            Scribe_Collections.Look(ref list, label, LookMode.Value);
+            Scribe_Collections.Look(ref list, label, LookMode.Def);
             if (mode == LoadSaveMode.LoadingVars) list?.CopyTo(array);
         }
     }
@@ -145,7 +154,7 @@ namespace Verse
 
     public static class Scribe_Collections
     {
-        // A null list is left out and loads as null; entries are "li" elements, deep or as values.
+        // A null list is left out and loads as null; entries are "li" elements, deep, as values or as def names.
         public static void Look<T>(ref List<T> list, string label, LookMode lookMode)
         {
             bool deep = lookMode == LookMode.Deep;
@@ -153,13 +162,20 @@ namespace Verse
                 Scribe.node.Add(new XElement(label, list.Select(v => deep ? Scribe.WriteDeep("li", v) : Scribe.WriteValue("li", v))));
             else if (Scribe.mode == LoadSaveMode.LoadingVars)
                 list = Scribe.node.Element(label)?.Elements("li")
-                    .Select(li => (T)(deep ? Scribe.ReadDeep(li, typeof(T)) : Scribe.ReadValue(li, typeof(T)))).ToList();
+                    .Select(li => (T)(deep ? Scribe.ReadDeep(li, typeof(T)) : Scribe.ReadValue(li, typeof(T), lookMode == LookMode.Def))).ToList();
         }
     }
 
     public static class Scribe_Defs
     {
-        public static void Look<T>(ref T value, string label) where T : Def => Scribe_Values.Look(ref value, label);
+        // Saved as the def's name and loaded by it.
+        public static void Look<T>(ref T value, string label) where T : Def
+        {
+            if (Scribe.mode == LoadSaveMode.Saving && value != null)
+                Scribe.node.Add(Scribe.WriteValue(label, value));
+            else if (Scribe.mode == LoadSaveMode.LoadingVars)
+                value = (T)Scribe.DefNamed(Scribe.node.Element(label)?.Value, typeof(T));
+        }
     }
 
     public static class Scribe_References
