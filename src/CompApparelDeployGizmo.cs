@@ -17,9 +17,9 @@ namespace BuildingCapsule
         // 这是胶囊Comp
         private Thing_BuildingCapsule Capsule => this.parent as Thing_BuildingCapsule;
 
-        public override IEnumerable<Gizmo> CompGetGizmosExtra()
+        public override IEnumerable<Gizmo> CompGetWornGizmosExtra()
         {
-            foreach (Gizmo gizmo in base.CompGetGizmosExtra())
+            foreach (Gizmo gizmo in base.CompGetWornGizmosExtra())
             {
                 yield return gizmo;
             }

@@ -110,7 +110,8 @@ public class JobTests
     {
         Map map = Game.NewMap();
         Thing_BuildingCapsule capsule = Game.WornByAda(map, out Pawn ada);
-        int blueprint = Game.Throw(capsule).thingIDNumber;
+        // The worn capsule's deploy command (its throw command is pressed in the tests below).
+        int blueprint = Game.Designate(capsule.GetWornGizmos(), "BuildingCapsule.ApparelGizmo_DeployLabel", Target).thingIDNumber;
 
         Game.TickUntil(map, () => capsule.Destroyed);
 

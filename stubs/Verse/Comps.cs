@@ -15,6 +15,7 @@ namespace Verse
         public CompProperties props;
         public virtual void Initialize(CompProperties props) { this.props = props; }
         public virtual IEnumerable<Gizmo> CompGetGizmosExtra() { yield break; }
+        public virtual IEnumerable<Gizmo> CompGetWornGizmosExtra() { yield break; }
         public virtual void PostExposeData() { }
         public virtual void CompTickRare() { }
         public virtual void PostDraw() { }

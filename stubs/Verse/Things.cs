@@ -160,10 +160,11 @@ namespace Verse
     {
         public Pawn wearer;
         public Pawn Wearer => wearer;
+        // A worn item's commands come from its comps' worn gizmos, not their regular ones.
         public virtual IEnumerable<Gizmo> GetWornGizmos()
         {
             foreach (ThingComp c in comps)
-                foreach (Gizmo g in c.CompGetGizmosExtra()) yield return g;
+                foreach (Gizmo g in c.CompGetWornGizmosExtra()) yield return g;
         }
     }
 
