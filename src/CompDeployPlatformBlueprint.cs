@@ -302,7 +302,7 @@ namespace BuildingCapsule
                     platformPos,
                     Rot4.North,
                     platformDef,
-                    0.5f);
+                    0f);
             }
 
             if (subBuildingGraphics != null)
@@ -323,7 +323,7 @@ namespace BuildingCapsule
                         drawPos,
                         item.rot,
                         item.building,
-                        0.5f);
+                        0f);
                 }
             }
         }

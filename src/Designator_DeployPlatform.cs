@@ -20,7 +20,7 @@ namespace BuildingCapsule;
 /// </summary>
 public class Designator_DeployPlatform : Designator
 {
-    public int DraggableDimensions => 2;
+    public override int DraggableDimensions => 2;
 
     public override bool DragDrawMeasurements => true;
 
@@ -42,7 +42,7 @@ public class Designator_DeployPlatform : Designator
     // 半透明显示图形的颜色（淡蓝色）
     private static readonly Color GhostColor = new Color(0.8235294f, 0.92156863f, 1f, 0.6f);
     /// <summary>
-    /// The preview is fainter in tutorial mode (alpha 0.4 instead of 0.6).
+    /// The preview is fainter in tutorial mode (alpha 0.4 instead of 0.6); it is the ghost color's alpha.
     /// </summary>
     private float GhostAlpha => TutorSystem.TutorialMode ? 0.4f : 0.6f;
 
@@ -86,9 +86,9 @@ public class Designator_DeployPlatform : Designator
         }
     }
 
-    private static Graphic CreateGhostGraphic(Graphic baseGraphic)
+    private Graphic CreateGhostGraphic(Graphic baseGraphic)
     {
-        return baseGraphic.GetColoredVersion(ShaderTypeDefOf.EdgeDetect.Shader, GhostColor, Color.white);
+        return baseGraphic.GetColoredVersion(ShaderTypeDefOf.EdgeDetect.Shader, new Color(GhostColor.r, GhostColor.g, GhostColor.b, GhostAlpha), Color.white);
     }
 
     public override AcceptanceReport CanDesignateCell(IntVec3 c)
@@ -195,7 +195,7 @@ public class Designator_DeployPlatform : Designator
             // The platform ghost is drawn at the mouse cell with north rotation, which is the same
             // anchor CanDesignateCell validates.
             Vector3 platDrawPos = mouseCell.ToVector3ShiftedWithAltitude(AltitudeLayer.MetaOverlays);
-            platformGhostGraphic.DrawFromDef(platDrawPos, Rot4.North, platformDef, GhostAlpha);
+            platformGhostGraphic.DrawFromDef(platDrawPos, Rot4.North, platformDef, 0f);
         }
 
         // 半透明显示每栋附属建筑的预期位置（使用预存的 Graphic 缓存，避免每帧创建对象）
@@ -210,7 +210,7 @@ public class Designator_DeployPlatform : Designator
                 continue;
 
             Vector3 drawPos = buildingCell.ToVector3ShiftedWithAltitude(AltitudeLayer.MetaOverlays);
-            baseGraphic.DrawFromDef(drawPos, rotation, def, GhostAlpha);
+            baseGraphic.DrawFromDef(drawPos, rotation, def, 0f);
         }
     }
 }

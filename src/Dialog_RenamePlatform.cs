@@ -26,7 +26,7 @@ namespace BuildingCapsule
         /// so the two stay consistent.
         /// </summary>
         private const float WindowWidth = 420f;
-        private const float WindowHeight = 220f;
+        private const float WindowHeight = 260f;
         /// <summary>
         /// Resolved once from its translation key in the constructor.
         /// </summary>
@@ -69,7 +69,7 @@ namespace BuildingCapsule
             // 設置垂直位置
             float posY = (Verse.UI.screenHeight - WindowHeight) / 2f;
             // Centers the window on the screen; for example, a 1920x1080 screen gives posX
-            // (1920-420)/2 = 750 and posY (1080-220)/2 = 430.
+            // (1920-420)/2 = 750 and posY (1080-260)/2 = 410.
             this.windowRect = new UnityEngine.Rect(posX, posY, WindowWidth, WindowHeight);
         }
         /// <summary>

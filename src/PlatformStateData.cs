@@ -71,10 +71,13 @@ namespace BuildingCapsule
                 power.SetStoredEnergyPct(pct);
             }
             var refuel = platform.TryGetComp<CompRefuelable>();
-            // Refuel adds the saved amount to the building's existing fuel rather than setting it,
-            // so the result depends on the fuel the building starts with.
+            // The building's starting fuel is used up first, and Refuel scales what it adds by the
+            // difficulty's multiplier, so the saved amount is divided by it to come back as saved.
             if (refuel != null)
-                refuel.Refuel(fuel);
+            {
+                refuel.ConsumeFuel(refuel.Fuel);
+                refuel.Refuel(fuel / refuel.Props.FuelMultiplierCurrentDifficulty);
+            }
             var flickable = platform.TryGetComp<CompFlickable>();
             // DoFlick toggles the switch, so it is called only when the current state differs; one
             // toggle is then enough to match.

@@ -84,7 +84,7 @@ public class JobTests
         {
             defName = "PoweredPlatform", label = "powered platform", thingClass = typeof(Building_Platform), category = ThingCategory.Building,
             size = def.size, tickerType = TickerType.Rare,
-            comps = { new CompProperties_Battery { storedEnergyMax = 600f }, new CompProperties { compClass = typeof(CompRefuelable) }, new CompProperties { compClass = typeof(CompFlickable) } }
+            comps = { new CompProperties_Battery { storedEnergyMax = 600f }, new CompProperties_Refuelable(), new CompProperties { compClass = typeof(CompFlickable) } }
         });
         Building_Platform packed = Game.Furnished(map, "PoweredPlatform");
         packed.HitPoints = 70;

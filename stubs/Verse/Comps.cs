@@ -41,11 +41,21 @@ namespace RimWorld
         public override void PostExposeData() => Scribe_Values.Look(ref stored, "storedPower");
     }
 
+    // The difficulty's fuel multiplier is the plain 1 here.
+    public class CompProperties_Refuelable : CompProperties
+    {
+        public float FuelMultiplierCurrentDifficulty => 1f;
+        public CompProperties_Refuelable() { compClass = typeof(CompRefuelable); }
+    }
+
     public class CompRefuelable : ThingComp
     {
         float fuel;
         public float Fuel => fuel;
-        public void Refuel(float amount) => fuel += amount;
+        public CompProperties_Refuelable Props => (CompProperties_Refuelable)props;
+        // Added fuel is scaled by the multiplier; consumed fuel is not.
+        public void Refuel(float amount) => fuel += amount * Props.FuelMultiplierCurrentDifficulty;
+        public void ConsumeFuel(float amount) => fuel = Math.Max(0f, fuel - amount);
         public override void PostExposeData() => Scribe_Values.Look(ref fuel, "fuel");
     }
 

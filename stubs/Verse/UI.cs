@@ -132,6 +132,7 @@ namespace Verse
     {
         public Texture2D icon;
         public string defaultLabel, defaultDesc;
+        public virtual int DraggableDimensions => 0;
         public virtual bool DragDrawMeasurements => false;
         protected virtual DesignationDef Designation => null;
         public virtual AcceptanceReport CanDesignateCell(IntVec3 c) => false;
