@@ -36,9 +36,9 @@ namespace BuildingCapsule
         /// <summary>
         /// The base label passed in by the caller, used as an argument to both hint translations.
         /// </summary>
-        private string currentNameLabel;
+        private string baseLabel;
         // 按鈕間距 10
-        private const float VerticalGap = 10f;
+        private const float ButtonGap = 10f;
         // 是否已聚焦一次
         private bool focusedOnce;
         // 構造函數
@@ -52,8 +52,8 @@ namespace BuildingCapsule
             this.onConfirm = onConfirm;
             // 窗口標題
             this.title = "BuildingCapsule.Dialog_Title".Translate();
-            // 當前名稱標籤
-            this.currentNameLabel = baseLabel;
+            // 基礎標籤
+            this.baseLabel = baseLabel;
             // 顯示關閉叉號
             this.doCloseX = true;
             // 不顯示關閉按鈕
@@ -65,12 +65,12 @@ namespace BuildingCapsule
             // 點擊外部時不關閉
             this.closeOnClickedOutside = false;
             // 計算視窗位置（置中）
-            float posX = (Verse.UI.screenWidth - WindowWidth) / 2f;
+            float posX = (UI.screenWidth - WindowWidth) / 2f;
             // 設置垂直位置
-            float posY = (Verse.UI.screenHeight - WindowHeight) / 2f;
+            float posY = (UI.screenHeight - WindowHeight) / 2f;
             // Centers the window on the screen; for example, a 1920x1080 screen gives posX
             // (1920-420)/2 = 750 and posY (1080-260)/2 = 410.
-            this.windowRect = new UnityEngine.Rect(posX, posY, WindowWidth, WindowHeight);
+            this.windowRect = new Rect(posX, posY, WindowWidth, WindowHeight);
         }
         /// <summary>
         /// This does not call the base method and closeOnAccept is false, so the window is closed
@@ -117,11 +117,11 @@ namespace BuildingCapsule
             // 下移
             y += 45f;
             // 提示文字
-            string hintText = "BuildingCapsule.Dialog_HintItem".Translate(currentNameLabel);
+            string hintText = "BuildingCapsule.Dialog_HintItem".Translate(baseLabel);
             // 檢查当前名称是否为空
             if (!currentName.NullOrEmpty())
                 // 添加换行
-                hintText += "\n" + "BuildingCapsule.Dialog_HintCurrentName".Translate(currentNameLabel, currentName);
+                hintText += "\n" + "BuildingCapsule.Dialog_HintCurrentName".Translate(baseLabel, currentName);
             // 繪製提示文字
             Widgets.Label(new Rect(inRect.x, y, inRect.width, 50f), hintText);
             // 下移
@@ -151,7 +151,7 @@ namespace BuildingCapsule
                 Close(true);
             }
             // 計算取消按鈕位置
-            Rect cancelButtonRect = new Rect(confirmButtonX + ButtonWidth + VerticalGap, buttonRect.y, ButtonWidth, 35f);
+            Rect cancelButtonRect = new Rect(confirmButtonX + ButtonWidth + ButtonGap, buttonRect.y, ButtonWidth, 35f);
             // 點擊取消按鈕
             if (Widgets.ButtonText(cancelButtonRect, "BuildingCapsule.Dialog_Cancel".Translate(), true, true, true, default))
             {
