@@ -39,7 +39,7 @@ namespace BuildingCapsule
         /// PostDraw rebuilds them from the saved def name and buildings.
         /// </summary>
         private ThingDef platformDef;
-        private List<(Graphic graphic, IntVec3 relativePos, Rot4 rot, ThingDef building)> subBuildingGraphics;
+        private List<(Graphic graphic, IntVec3 relativePos, Rot4 rotation, ThingDef def)> subBuildingGraphics;
         private Graphic platformGhostGraphic;
         private bool ghostCacheBuilt = false;
 
@@ -121,7 +121,7 @@ namespace BuildingCapsule
             // Recolors the graphic with the edge-detect shader and a translucent pale tint, so the
             // ghost shows as an outline rather than a solid building.
             return baseGraphic.GetColoredVersion(
-                RimWorld.ShaderTypeDefOf.EdgeDetect.Shader,
+                ShaderTypeDefOf.EdgeDetect.Shader,
                 GhostColor,
                 Color.white);
         }
@@ -243,7 +243,7 @@ namespace BuildingCapsule
             {
                 if (pawn.Downed || pawn.IsPrisoner)
                     continue;
-                if (!pawn.health.capacities.CapableOf(RimWorld.PawnCapacityDefOf.Manipulation))
+                if (!pawn.health.capacities.CapableOf(PawnCapacityDefOf.Manipulation))
                     continue;
                 if (pawn.Drafted)
                     continue;
@@ -251,9 +251,9 @@ namespace BuildingCapsule
                 // Any other job rules the pawn out.
                 if (pawn.CurJob != null && pawn.CurJob.def != JobDefOf.Wait_MaintainPosture && pawn.CurJob.def != JobDefOf.Wait && pawn.CurJob.def != JobDefOf.Goto)
                     continue;
-                if (!pawn.CanReach(parent, Verse.AI.PathEndMode.Touch, Danger.Some))
+                if (!pawn.CanReach(parent, PathEndMode.Touch, Danger.Some))
                     continue;
-                if (!pawn.CanReach(capsule, Verse.AI.PathEndMode.ClosestTouch, Danger.Some))
+                if (!pawn.CanReach(capsule, PathEndMode.ClosestTouch, Danger.Some))
                     continue;
                 if (!pawn.CanReserve(parent))
                     continue;
@@ -309,7 +309,7 @@ namespace BuildingCapsule
             {
                 foreach (var item in subBuildingGraphics)
                 {
-                    if (item.graphic is null || item.building is null)
+                    if (item.graphic is null || item.def is null)
                         continue;
 
                     // Each building ghost is placed at its stored offset from the blueprint cell.
@@ -321,8 +321,8 @@ namespace BuildingCapsule
                     Vector3 drawPos = cellPos.ToVector3ShiftedWithAltitude(AltitudeLayer.MetaOverlays);
                     item.graphic.DrawFromDef(
                         drawPos,
-                        item.rot,
-                        item.building,
+                        item.rotation,
+                        item.def,
                         0f);
                 }
             }
