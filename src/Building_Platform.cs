@@ -308,10 +308,10 @@ namespace BuildingCapsule
             List<RoofDef> capturedRoofs = CaptureAndClearRoof();
             List<TerrainDef> capturedTerrains = CaptureAndClearTerrain();
 
-            var allColonistPlants = new List<Thing>();
-            var allColonistBuildings = new List<Thing>();
-            var allColonistItems = new List<Thing>();
-            var allColonistStoredItems = new List<Thing>();
+            var allPlants = new List<Thing>();
+            var allBuildings = new List<Thing>();
+            var allItems = new List<Thing>();
+            var allStoredItems = new List<Thing>();
 
             // Each thing falls into one group, checked in this order: buildings, items, then
             // plants. The platform itself and things of other categories, such as pawns, are left
@@ -328,19 +328,19 @@ namespace BuildingCapsule
 
                     if (thing is Building)
                     {
-                        allColonistBuildings.Add(thing);
+                        allBuildings.Add(thing);
                         continue;
                     }
 
                     if (thing.def.category == ThingCategory.Item)
                     {
-                        allColonistItems.Add(thing);
+                        allItems.Add(thing);
                         continue;
                     }
 
                     if (thing.def.category == ThingCategory.Plant)
                     {
-                        allColonistPlants.Add(thing);
+                        allPlants.Add(thing);
                     }
                 }
             }
@@ -349,7 +349,7 @@ namespace BuildingCapsule
             // Distinct drops repeats of multi-cell things seen in several cells. Plants are
             // despawned rather than destroyed, so the same objects can be spawned again on
             // restore.
-            foreach (Thing plant in allColonistPlants.Distinct())
+            foreach (Thing plant in allPlants.Distinct())
             {
                 if (plant.Destroyed)
                 {
@@ -362,7 +362,7 @@ namespace BuildingCapsule
             var storedItemsData = new List<StoredItemData>();
             var buildingsData = new List<BuildingData>();
 
-            foreach (Thing building in allColonistBuildings.Distinct())
+            foreach (Thing building in allBuildings.Distinct())
             {
                 if (building.Destroyed)
                 {
@@ -385,7 +385,7 @@ namespace BuildingCapsule
                         }
                         item.DeSpawn();
                         allStoredItemsInStorage.Add(item);
-                        allColonistStoredItems.Add(item);
+                        allStoredItems.Add(item);
                     }
 
                     // A storage building that holds nothing gets no entry.
@@ -405,7 +405,7 @@ namespace BuildingCapsule
             }
 
             var droppedItemsData = new List<DroppedItemData>();
-            foreach (Thing item in allColonistItems.Distinct())
+            foreach (Thing item in allItems.Distinct())
             {
                 if (item.Destroyed)
                 {
@@ -414,7 +414,7 @@ namespace BuildingCapsule
 
                 // Stored goods were also collected as items from their cells, so they are skipped
                 // here to avoid recording them twice.
-                if (allColonistStoredItems.Contains(item))
+                if (allStoredItems.Contains(item))
                 {
                     continue;
                 }

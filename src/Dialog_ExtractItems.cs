@@ -309,16 +309,16 @@ public class Dialog_ExtractItems : Window
         else
         {
             // 不可堆叠物品：仅显示 0/1 切换（< =0 =1 >，稍宽一点的按钮）
-            float zeroBtnWidth = 50f;
+            float toggleBtnWidth = 50f;
             float x = startX;
 
-            Rect btnZeroRect = new Rect(x, btnY, zeroBtnWidth, AdjustBtnWidth);
+            Rect btnZeroRect = new Rect(x, btnY, toggleBtnWidth, AdjustBtnWidth);
             if (Widgets.ButtonText(btnZeroRect, "<"))
             {
                 group.extractAmount = 0;
                 group.editBuffer = "0";
             }
-            x += zeroBtnWidth + AdjustBtnGap;
+            x += toggleBtnWidth + AdjustBtnGap;
 
             Rect inputRect = new Rect(x, btnY, InputBoxWidth, AdjustBtnWidth);
             string newBuffer = Widgets.TextField(inputRect, group.editBuffer);
@@ -330,7 +330,7 @@ public class Dialog_ExtractItems : Window
             }
             x += InputBoxWidth + AdjustBtnGap;
 
-            Rect btnOneRect = new Rect(x, btnY, zeroBtnWidth, AdjustBtnWidth);
+            Rect btnOneRect = new Rect(x, btnY, toggleBtnWidth, AdjustBtnWidth);
             if (Widgets.ButtonText(btnOneRect, ">"))
             {
                 group.extractAmount = 1;
